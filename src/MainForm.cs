@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
-using ScreencastRecorder.Persistence;
+using static ScreencastRecorder.Persistence;
 using System.IO;
 using System.Diagnostics;
 
@@ -27,6 +27,7 @@ namespace ScreencastRecorder
             InitDatagrid();
             ManageLoginState();
             CheckForRecoverableFiles();
+            CheckIn();
         }
 
         /// <summary>
@@ -101,10 +102,11 @@ namespace ScreencastRecorder
             // Only the columns added below are shown. The cell-click switch dispatches on each
             // column's Name, so renaming a column silently disables its action.
             grdCasts.AutoGenerateColumns = false;
-            grdCasts.AutoSize = true;
             grdCasts.SelectionMode = DataGridViewSelectionMode.FullRowSelect;
 
             DataGridViewLinkColumn title = new DataGridViewLinkColumn();
+            // Mono sets a link column's link properties only on a column already in its grid.
+            grdCasts.Columns.Add(title);
             title.DataPropertyName = "title";
             title.Name = "Title";
             title.LinkBehavior = LinkBehavior.HoverUnderline;
@@ -112,7 +114,6 @@ namespace ScreencastRecorder
             title.TrackVisitedState = false;
             title.ReadOnly = true;
             title.Resizable = DataGridViewTriState.False;
-            grdCasts.Columns.Add(title);
 
             DataGridViewTextBoxColumn created = new DataGridViewTextBoxColumn();
             created.ReadOnly = true;
@@ -123,6 +124,7 @@ namespace ScreencastRecorder
             grdCasts.Columns.Add(created);
 
             DataGridViewLinkColumn delete = new DataGridViewLinkColumn();
+            grdCasts.Columns.Add(delete);
             // The action columns bind to no property and show their column Text as the link.
             delete.DataPropertyName = "";
             delete.Text = "Delete";
@@ -133,9 +135,9 @@ namespace ScreencastRecorder
             delete.TrackVisitedState = false;
             delete.ReadOnly = true;
             delete.Resizable = DataGridViewTriState.False;
-            grdCasts.Columns.Add(delete);
 
             DataGridViewLinkColumn upload = new DataGridViewLinkColumn();
+            grdCasts.Columns.Add(upload);
             upload.DataPropertyName = "";
             upload.Text = "Upload";
             upload.UseColumnTextForLinkValue = true;
@@ -145,9 +147,9 @@ namespace ScreencastRecorder
             upload.TrackVisitedState = false;
             upload.ReadOnly = true;
             upload.Resizable = DataGridViewTriState.False;
-            grdCasts.Columns.Add(upload);
 
             DataGridViewLinkColumn preview = new DataGridViewLinkColumn();
+            grdCasts.Columns.Add(preview);
             preview.DataPropertyName = "";
             preview.Text = "Preview";
             preview.UseColumnTextForLinkValue = true;
@@ -157,9 +159,9 @@ namespace ScreencastRecorder
             preview.TrackVisitedState = false;
             preview.ReadOnly = true;
             preview.Resizable = DataGridViewTriState.False;
-            grdCasts.Columns.Add(preview);
 
             DataGridViewLinkColumn save = new DataGridViewLinkColumn();
+            grdCasts.Columns.Add(save);
             save.DataPropertyName = "";
             save.Text = "Save";
             save.UseColumnTextForLinkValue = true;
@@ -170,10 +172,13 @@ namespace ScreencastRecorder
             save.ReadOnly = true;
             save.AutoSizeMode = DataGridViewAutoSizeColumnMode.ColumnHeader;
             save.Resizable = DataGridViewTriState.False;
-            grdCasts.Columns.Add(save);
 
+            // Typed from the start, so that the columns find their properties before the first
+            // cast is added.
+            bs.DataSource = typeof(ScreenCast);
             grdCasts.DataSource = bs;
             grdCasts.CellClick += new DataGridViewCellEventHandler(grdCasts_CellClick);
+            grdCasts.CellFormatting += new DataGridViewCellFormattingEventHandler(grdCasts_CellFormatting);
 
             // The indexes 1 to 4 in SetColumnSizes assume this add order: Created, Delete, Upload,
             // Preview.
@@ -189,6 +194,17 @@ namespace ScreencastRecorder
             grdCasts.AutoResizeColumn(2, DataGridViewAutoSizeColumnMode.AllCells);
             grdCasts.AutoResizeColumn(3, DataGridViewAutoSizeColumnMode.AllCells);
             grdCasts.AutoResizeColumn(4, DataGridViewAutoSizeColumnMode.AllCells);
+        }
+
+        /// <summary>
+        /// Mono leaves UseColumnTextForLinkValue aside, so the action links get their column Text
+        /// here.
+        /// </summary>
+        void grdCasts_CellFormatting(object sender, DataGridViewCellFormattingEventArgs e)
+        {
+            DataGridViewLinkColumn link = grdCasts.Columns[e.ColumnIndex] as DataGridViewLinkColumn;
+            if (link != null && link.UseColumnTextForLinkValue)
+                e.Value = link.Text;
         }
 
         void grdCasts_CellClick(object sender, DataGridViewCellEventArgs e)
@@ -246,7 +262,7 @@ namespace ScreencastRecorder
                     if (!File.Exists(fn + ".wmv"))
                         File.Copy(fn, fn + ".wmv");
                         
-                    Process.Start(fn + ".wmv");
+                    Shell.Open(fn + ".wmv");
                     break;
 
                 case "Save":
@@ -616,7 +632,7 @@ namespace ScreencastRecorder
 
         private void lCreateAccount_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            Process.Start("http://clipvault.example/accounts/newaccount");
+            Shell.Open("http://clipvault.example/accounts/newaccount");
         }
 
         private void lWebsite_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
@@ -647,9 +663,9 @@ namespace ScreencastRecorder
             
             // param is appended to the query string exactly as given.
             if (param == null)
-                Process.Start(u);
+                Shell.Open(u);
             else
-                Process.Start(u + "?" + param);
+                Shell.Open(u + "?" + param);
         }
 
         private void CheckIn()

@@ -213,7 +213,7 @@ namespace ScreencastRecorder
             }
             if (res.HasUrl && res.Url.StartsWith("http://", StringComparison.Ordinal))
             {
-                System.Diagnostics.Process.Start(res.Url);
+                Shell.Open(res.Url);
             }
             if (res.MiriniaError != null)
             {

@@ -3,7 +3,6 @@ using System.Threading;
 
 namespace ScreencastRecorder
 {
-    public enum SetLocResults { Sucess, Failed, MovedOnly };
     public class Window
     {
         public string Title;
