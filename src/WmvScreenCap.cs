@@ -47,14 +47,26 @@ namespace ScreencastRecorder
 		#region constructors.
 
 		/// <summary>
-		/// Only stores the target file and rectangles; nothing here creates the encoder or sets
-		/// readyToCap.
+		/// Prepares the encoder: a screen-capture source cropped to winLoc within screen, sent to
+		/// fileName.
 		/// </summary>
 		public WmvScreenCap(string fileName, Rectangle screen, Rectangle winLoc)
 		{
 			this.fileName = fileName;
 			this.screen = screen;
 			this.winLoc = winLoc;
+
+			enc = new WMEncoder();
+			IWMEncVideoSource2 src = (IWMEncVideoSource2)enc.SourceGroupCollection.Add("SG_1").AddSource(WMENC_SOURCE_TYPE.WMENC_VIDEO);
+			src.SetInput("ScreenCap://ScreenCapture1", "", "");
+			src.CroppingLeftMargin = winLoc.Left - screen.Left;
+			src.CroppingTopMargin = winLoc.Top - screen.Top;
+			src.CroppingRightMargin = screen.Right - winLoc.Right;
+			src.CroppingBottomMargin = screen.Bottom - winLoc.Bottom;
+			enc.File.LocalFileName = fileName;
+			enc.OnStateChange += new _IWMEncoderEvents_OnStateChangeEventHandler(enc_OnStateChange);
+			enc.OnArchiveStateChange += new _IWMEncoderEvents_OnArchiveStateChangeEventHandler(enc_OnArchiveStateChange);
+			readyToCap = true;
 		}
 		#endregion
 
@@ -66,8 +78,7 @@ namespace ScreencastRecorder
 		/// </summary>
 		public void Record()
 		{
-			// readyToCap stays false unless something sets it, so Record throws until the encoder
-			// is prepared.
+			// readyToCap is set once the constructor has prepared the encoder.
 			if (!readyToCap)
 			{
 				throw new Exception("Not ready to record!");
