@@ -288,9 +288,9 @@ namespace ScreencastRecorder
 
         private void ReadHeader()
         {
-            // After the value, the trailing string read and the 32-bit read consume the rest of
-            // the tag and the previous-tag-size field, assuming the tag holds a single name/value
-            // pair.
+            // After the value, the empty name, the 0x09 end marker and the 32-bit read consume the
+            // rest of the tag and the previous-tag-size field, assuming the tag holds a single
+            // name/value pair.
             long startPos = fs.Position;
             UInt32 size = GetBE24();
             WriteUInt("size", size);
@@ -301,6 +301,7 @@ namespace ScreencastRecorder
             ReadValue(name);
 
             ReadString();
+            GetByte();
             UInt32 v = GetBE32();
         }
 
@@ -491,11 +492,11 @@ namespace ScreencastRecorder
             }
             UInt64 temp64 = v & 0xFFFFFFFFFFFFF;
             UInt64 temp642 = temp64 + 0x10000000000000;
-            UInt64 v3 = (v >> 63) | 1;
+            Int64 v3 = ((Int64)v >> 63) | 1;
             UInt64 v4 = ((v >> 52) & 0x7FF);
             Int64 tempResult = ((Int64)v4 - 1075);
 
-            double returnVal = (temp642 * (v3) * Math.Pow(2, tempResult));
+            double returnVal = ((Int64)temp642 * (v3) * Math.Pow(2, tempResult));
             return returnVal;
         }
 
@@ -515,8 +516,8 @@ namespace ScreencastRecorder
             else v3 = 0;
             v3 <<= 63;
 
-            // frexp yields co no greater than 1, so with co in [0.5, 1) the biased exponent is e +
-            // 1022. The 2^53 factor turns co - 0.5 into the 52-bit mantissa.
+            // frexp yields co in [0.5, 1), so the biased exponent is e + 1022. The 2^53 factor
+            // turns co - 0.5 into the 52-bit mantissa.
             UInt64 v4 = 1022 + (UInt64)e;
             v4 <<= 52;
 
@@ -529,10 +530,10 @@ namespace ScreencastRecorder
         {
             //may not need but negaives screw up the function later
             d = Math.Abs(d);
-            // Estimates the exponent from the logarithm, then raises it until co is at most 1.
+            // Estimates the exponent from the logarithm, then raises it until co is below 1.
             e = (int)(Math.Log10(d) / Math.Log10(2));
             co = (d / Math.Pow(2, e));
-            while (co > 1)
+            while (co >= 1)
             {
                 e++;
                 co = (d / Math.Pow(2, e));
