@@ -92,9 +92,7 @@ namespace ScreencastRecorder
 			int     bytesToTransfer = bytesToRead;
 
 			// no data available!
-			if ( (currentStream == streams.Count - 1) && 
-				(streams[currentStream].Position == streams[currentStream].Length) 
-				)
+			if (EOS)
 			{
 				return 0;
 			}
