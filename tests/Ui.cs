@@ -23,7 +23,7 @@ namespace ScreencastRecorder.Tests
     /// </summary>
     static class Ui
     {
-        public static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../.."));
+        public static readonly string Root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(Ui).Assembly.Location), "../../../.."));
         public static readonly string SiteData = Environment.GetEnvironmentVariable("SITE_DATA") ?? Path.Combine(Root, "stubs/site/data");
         public static readonly string Temp = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "screencast-tests")).FullName;
         /// <summary>What xdg-open handed to the browser, browser.sh, that run.sh sets as BROWSER.</summary>
@@ -132,12 +132,11 @@ namespace ScreencastRecorder.Tests
         /// <summary>When the file dialog shows, type the name and press the button.</summary>
         public static void SaveAs(string name, string button = "Save")
         {
-            Expect<Form>(f =>
+            steps.Enqueue(Tuple.Create<Func<Form, bool>, Action<Form>>(f => f.GetType().Name == "DialogForm", f =>
             {
-                Assert.Equal("DialogForm", f.GetType().Name);
                 f.Controls.OfType<ComboBox>().Single(c => c.Text == "" && c.GetType() == typeof(ComboBox)).Text = name;
                 Press(f, button);
-            });
+            }));
         }
 
         /// <summary>Presses the button once the current step is over, so that a window the press
