@@ -19,7 +19,7 @@ fi
 cert-sync --quiet --user "$data/ca.crt"
 grep -q "clipvault.example" /etc/hosts ||
   echo "127.0.0.1 videohost.example alpha.videohost.example clipvault.example" | as_root tee -a /etc/hosts >/dev/null
-as_root pkill -f "stubs/site/site.py" || true  # one site at a time: it holds ports 80 and 443
+as_root pkill -f "[s]tubs/site/site.py" || true  # one site at a time: it holds ports 80 and 443
 as_root env SITE_DATA="$data" nohup python3 "$here/site.py" >"$data/site.log" 2>&1 &
 for i in $(seq 50); do
   curl -s -o /dev/null --cacert "$data/ca.crt" https://videohost.example/ &&
