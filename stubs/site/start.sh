@@ -8,7 +8,7 @@ data=${SITE_DATA:-$here/data}
 as_root() { if [ "$(id -u)" = 0 ]; then "$@"; else sudo "$@"; fi; }
 mkdir -p "$data"
 if [ ! -f "$data/site.crt" ]; then
-  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=Video site stand-in CA" \
+  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=Video site stand-in CA $(date +%s%N)" \
     -keyout "$data/ca.key" -out "$data/ca.crt" 2>/dev/null
   openssl req -newkey rsa:2048 -nodes -subj "/CN=videohost.example" \
     -keyout "$data/site.key" -out "$data/site.csr" 2>/dev/null
