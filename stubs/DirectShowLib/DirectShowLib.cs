@@ -334,7 +334,7 @@ namespace DirectShowLib
         string source;
         IntPtr window;
         int message;
-        long position;
+        long position, duration;
 
         public int AddFilter(IBaseFilter pFilter, string pName)
         {
@@ -398,13 +398,13 @@ namespace DirectShowLib
             ProcessStartInfo probe = new ProcessStartInfo("ffprobe", "-v error -show_entries format=duration -of csv=p=0 \"" + source + "\"")
             { UseShellExecute = false, RedirectStandardOutput = true };
             using (Process p = Process.Start(probe))
-                pDuration = (long)(double.Parse(p.StandardOutput.ReadToEnd().Trim(), CultureInfo.InvariantCulture) * 1e7);
+                pDuration = duration = (long)(double.Parse(p.StandardOutput.ReadToEnd().Trim(), CultureInfo.InvariantCulture) * 1e7);
             return 0;
         }
 
         public int GetCurrentPosition(out long pCurrent)
         {
-            pCurrent = position;
+            pCurrent = Math.Min(position, duration);
             return 0;
         }
 
