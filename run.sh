@@ -27,7 +27,7 @@ case "$1" in
     if [ -z "$DISPLAY" ]; then
       Xvfb :99 -screen 0 1280x1024x24 -nolisten tcp >/dev/null 2>&1 &
       export DISPLAY=:99
-      sleep 1
+      for i in $(seq 50); do [ -S /tmp/.X11-unix/X99 ] && break; sleep 0.1; done
     fi
     export BROWSER="$PWD/tests/browser.sh"
     dotnet test tests --no-build -nologo
