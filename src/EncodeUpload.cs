@@ -79,7 +79,7 @@ namespace ScreencastRecorder
             int dataStart = 13 + 11 + ((flv[14] << 16) | (flv[15] << 8) | flv[16]) + 4;
             data = new MemoryStream(flv, dataStart, flv.Length - dataStart);
 
-            FlvFileReader ff = new FlvFileReader(flvFile);
+            FlvFileReader ff = new FlvFileReader(new MemoryStream(flv));
             ff.ReadFlv(true);
             ff.CloseFile();
             NameValueCollection v = ff.Values;
