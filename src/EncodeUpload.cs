@@ -27,10 +27,11 @@ namespace ScreencastRecorder
 
         public EncodeUpload(ScreenCast sc, bool save)
         {
+            // The title first, so that the designer's ClientSize allows for the caption it adds.
+            Text = (save ? "Saving " : "Uploading ") + sc.Title;
             InitializeComponent();
             this.sc = sc;
             this.save = save;
-            Text = (save ? "Saving " : "Uploading ") + sc.Title;
         }
 
         private void EncodeUpload_Load(object sender, EventArgs e)

@@ -184,6 +184,10 @@ namespace ScreencastRecorder
             // Preview.
             SetColumnSizes();
 
+            // Mono's fill leaves columns sized by ColumnHeader out of the width it shares out, so
+            // these two keep the width that mode gave them as a fixed one.
+            created.AutoSizeMode = save.AutoSizeMode = DataGridViewAutoSizeColumnMode.None;
+
             // Fill is set last, so Title takes whatever width the other columns leave.
             title.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
         }

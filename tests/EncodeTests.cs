@@ -27,6 +27,7 @@ namespace ScreencastRecorder.Tests
 
                 string flv = Path.Combine(folder, "saved.flv");
                 Assert.InRange(Ui.Get<ProgressBar>(encode, "pbProgress").Value, 1, 100);
+                Assert.InRange(Ui.Get<Label>(encode, "lRemaining").Bottom, 1, encode.ClientSize.Height);
                 Assert.Equal("", Persistor.UnsavedFiles);
                 Assert.False(File.Exists(Ui.Get<string>(encode, "flvFile")));
                 Assert.Equal("flashsv", Ui.Probe(flv, "stream=codec_name").Split('\n')[0]);

@@ -29,8 +29,12 @@ namespace ScreencastRecorder.Tests
                 Assert.Equal("Record new screencast", record.Text);
                 Assert.NotNull(record.Image);
                 Assert.NotNull(main.Icon);
+                DataGridView grid = Ui.Get<DataGridView>(main, "grdCasts");
                 Assert.Equal(new[] { "Title", "Created", "Delete", "Upload", "Preview", "Save" },
-                    Ui.Get<DataGridView>(main, "grdCasts").Columns.Cast<DataGridViewColumn>().Select(c => c.Name));
+                    grid.Columns.Cast<DataGridViewColumn>().Select(c => c.Name));
+                // Every column lies inside the grid, and Title takes the width the others leave.
+                Assert.All(Enumerable.Range(0, grid.ColumnCount), i => Assert.InRange(grid.GetColumnDisplayRectangle(i, false).Right, 1, grid.ClientSize.Width));
+                Assert.InRange(grid.GetColumnDisplayRectangle(grid.ColumnCount - 1, false).Right, grid.ClientSize.Width - 4, grid.ClientSize.Width);
             });
         }
 
