@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Reflection;
 using System.Windows.Forms;
 
 namespace ScreencastRecorder
@@ -7,9 +8,9 @@ namespace ScreencastRecorder
     /// <summary>
     /// A borderless window that draws a frame, FrameWidth wide, around the area to record. It keeps
     /// behind the program windows, so that the window fitted into the area shows inside the frame
-    /// and is what gets recorded. While Choosing, dragging inside moves the area and dragging an
-    /// edge or a corner resizes it; the area stays inside boundSize. The frame's colour shows the
-    /// DrawAreaStates.
+    /// and is what gets recorded; once the state leaves Choosing the window is only its frame.
+    /// While Choosing, dragging inside moves the area and dragging an edge or a corner resizes it;
+    /// the area stays inside boundSize. The frame's colour shows the DrawAreaStates.
     /// </summary>
     public class RecordArea : Form
     {
@@ -30,6 +31,7 @@ namespace ScreencastRecorder
             FormBorderStyle = FormBorderStyle.None;
             ShowInTaskbar = false;
             StartPosition = FormStartPosition.Manual;
+            ResizeRedraw = true;
             SelectionLocation = location;
         }
 
@@ -53,6 +55,18 @@ namespace ScreencastRecorder
             {
                 drawState = value;
                 Invalidate();
+                if (value == DrawAreaStates.Choosing || Region != null)
+                    return;
+
+                // From the recording on only the frame shows, and the inside is what lies beneath.
+                // Mono paints within the Region alone but redraws the screen beneath only as the
+                // window is hidden, so the window is shown again.
+                Region frame = new Region(new Rectangle(Point.Empty, Size));
+                frame.Exclude(new Rectangle(FrameWidth, FrameWidth, selection.Width, selection.Height));
+                Hide();
+                Region = frame;
+                Show();
+                SendToBack();
             }
         }
 
@@ -60,6 +74,17 @@ namespace ScreencastRecorder
         {
             base.OnShown(e);
             SendToBack();
+        }
+
+        /// <summary>
+        /// Mono's SendToBack leaves a top-level window where it is, so there its X driver lowers it.
+        /// </summary>
+        private new void SendToBack()
+        {
+            base.SendToBack();
+            Type x = typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUI");
+            if (x != null)
+                x.GetMethod("SetZOrder", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { Handle, IntPtr.Zero, false, true });
         }
 
         protected override void OnPaint(PaintEventArgs e)

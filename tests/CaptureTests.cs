@@ -1,8 +1,10 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 using static ScreencastRecorder.Persistence;
@@ -87,6 +89,58 @@ namespace ScreencastRecorder.Tests
                 Assert.InRange(Seconds(sc.FileName), 4, 8);
                 Assert.Equal(sc.FileName + ";", Persistor.UnsavedFiles);
             }, 90);
+        }
+
+        /// <summary>The colour at x, y of the recording's frame at one second.</summary>
+        static Color Pixel(string file, int x, int y)
+        {
+            Process p = Process.Start(new ProcessStartInfo("ffmpeg", "-v error -ss 1 -i \"" + file + "\" -frames:v 1 -vf format=rgb24,crop=1:1:" + x + ":" + y + " -f rawvideo -pix_fmt rgb24 -")
+            { UseShellExecute = false, RedirectStandardOutput = true });
+            byte[] rgb = new byte[3];
+            p.StandardOutput.BaseStream.Read(rgb, 0, 3);
+            p.WaitForExit();
+            return Color.FromArgb(rgb[0], rgb[1], rgb[2]);
+        }
+
+        static bool Near(Color a, Color b)
+        {
+            return Math.Abs(a.R - b.R) + Math.Abs(a.G - b.G) + Math.Abs(a.B - b.B) < 60;
+        }
+
+        [Fact]
+        public void TheRecordingShowsWhatLiesInTheAreaAndNotTheAreaWindow()
+        {
+            // A window of a known colour, shown before the area, that the area covers only in part.
+            Form green = null;
+            ManualResetEvent shown = new ManualResetEvent(false);
+            Thread other = new Thread(() =>
+            {
+                green = new Form { Text = "green", BackColor = Color.Lime, FormBorderStyle = FormBorderStyle.None, StartPosition = FormStartPosition.Manual, Bounds = new Rectangle(Area.X - 60, Area.Y + 40, 160, 100) };
+                green.Shown += (s, e) => shown.Set();
+                Application.Run(green);
+            });
+            other.Start();
+            shown.WaitOne();
+            try
+            {
+                Ui.Run(() =>
+                {
+                    MainForm main = Record(rec =>
+                    {
+                        Ui.Wait(2500);
+                        Ui.Press(rec, "Stop");
+                    }, te => Title(te, "Green", ""));
+
+                    string file = Ui.Casts(main).Single().FileName;
+                    Assert.True(Near(Color.Lime, Pixel(file, 50, 90)));
+                    Assert.False(Near(SystemColors.Control, Pixel(file, 250, 180)));
+                }, 90);
+            }
+            finally
+            {
+                green.Invoke((MethodInvoker)green.Close);
+                other.Join();
+            }
         }
 
         [Fact]
