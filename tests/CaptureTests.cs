@@ -110,19 +110,11 @@ namespace ScreencastRecorder.Tests
         [Fact]
         public void TheRecordingShowsWhatLiesInTheAreaAndNotTheAreaWindow()
         {
-            // A window of a known colour, shown before the area, that the area covers only in part.
-            Form green = null;
-            ManualResetEvent shown = new ManualResetEvent(false);
-            Thread other = new Thread(() =>
-            {
-                green = new Form { Text = "green", BackColor = Color.Lime, FormBorderStyle = FormBorderStyle.None, StartPosition = FormStartPosition.Manual, Bounds = new Rectangle(Area.X - 60, Area.Y + 40, 160, 100) };
-                green.Shown += (s, e) => shown.Set();
-                Application.Run(green);
-            });
-            other.Start();
-            shown.WaitOne();
+            // A window of a known colour, open before the area, that the area covers only in part.
+            Process green = Process.Start("xlogo", "-bg #00ff00 -fg #00ff00 -geometry 160x100+" + (Area.X - 60) + "+" + (Area.Y + 40));
             try
             {
+                Assert.True(SpinWait.SpinUntil(() => Win32.GetWindows().Any(w => w.Title == "xlogo"), 20000));
                 Ui.Run(() =>
                 {
                     MainForm main = Record(rec =>
@@ -138,8 +130,7 @@ namespace ScreencastRecorder.Tests
             }
             finally
             {
-                green.Invoke((MethodInvoker)green.Close);
-                other.Join();
+                green.Kill();
             }
         }
 

@@ -33,7 +33,8 @@ namespace ScreencastRecorder.Tests
         static Process XProgram(string name)
         {
             Process p = Process.Start(name, "-geometry 120x100+900+700");
-            Ui.Pump(() => Win32.GetWindows().Any(w => w.Title == name));
+            // Waited for without pumping: this thread is not the one that runs the windows.
+            Assert.True(SpinWait.SpinUntil(() => Win32.GetWindows().Any(w => w.Title == name), 20000));
             return p;
         }
 
