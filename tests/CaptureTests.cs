@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 using static ScreencastRecorder.Persistence;
@@ -111,10 +110,9 @@ namespace ScreencastRecorder.Tests
         public void TheRecordingShowsWhatLiesInTheAreaAndNotTheAreaWindow()
         {
             // A window of a known colour, open before the area, that the area covers only in part.
-            Process green = Process.Start("xlogo", "-bg #00ff00 -fg #00ff00 -geometry 160x100+" + (Area.X - 60) + "+" + (Area.Y + 40));
+            Process green = Ui.XProgram("xlogo", "-bg #00ff00 -fg #00ff00 -geometry 160x100+" + (Area.X - 60) + "+" + (Area.Y + 40));
             try
             {
-                Assert.True(SpinWait.SpinUntil(() => Win32.GetWindows().Any(w => w.Title == "xlogo"), 20000));
                 Ui.Run(() =>
                 {
                     MainForm main = Record(rec =>

@@ -29,15 +29,6 @@ namespace ScreencastRecorder.Tests
             return Ui.Get<ListBox>(rs, "lbWindows").Items.Cast<Window>().Single(w => w.Title == title);
         }
 
-        /// <summary>An X program with a window titled as the program.</summary>
-        static Process XProgram(string name)
-        {
-            Process p = Process.Start(name, "-geometry 120x100+900+700");
-            // Waited for without pumping: this thread is not the one that runs the windows.
-            Assert.True(SpinWait.SpinUntil(() => Win32.GetWindows().Any(w => w.Title == name), 20000));
-            return p;
-        }
-
         [Fact]
         public void RecordShowsTheAreaWhereItWasLeftAndDraggingMovesAndResizesIt()
         {
@@ -81,7 +72,7 @@ namespace ScreencastRecorder.Tests
         [Fact]
         public void ChoosingAWindowFitsItIntoTheAreaBringsItToTheFrontAndIsRemembered()
         {
-            Process xclock = XProgram("xclock"), xeyes = XProgram("xeyes");
+            Process xclock = Ui.XProgram("xclock", "-geometry 120x100+900+700"), xeyes = Ui.XProgram("xeyes", "-geometry 120x100+900+700");
             try
             {
                 Ui.Run(() =>

@@ -231,6 +231,15 @@ namespace ScreencastRecorder.Tests
             return answer;
         }
 
+        /// <summary>An X program with a window titled as the program, once that window is there.</summary>
+        public static Process XProgram(string name, string args)
+        {
+            Process p = Process.Start(name, args);
+            // Waited for without pumping: the test's thread is not the one that runs the windows.
+            Assert.True(SpinWait.SpinUntil(() => Win32.GetWindows().Any(w => w.Title == name), 20000));
+            return p;
+        }
+
         /// <summary>A new account on the site stand-in, made through its own page.</summary>
         public static string Account(string password = "secret")
         {
