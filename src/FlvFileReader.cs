@@ -221,7 +221,7 @@ namespace ScreencastRecorder
             GetBE32(); //timestamp ext
             int info = GetByte();
             //if frametype == 1 (keyframe from docs)
-            if((info & 16) != 0) //frametype == 1
+            if((info >> 4) == 1) //frametype == 1
             {
                 //push it
                 iFrames.Add(new FrameInfo(startPos, timestamp));

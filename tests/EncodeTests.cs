@@ -93,6 +93,16 @@ namespace ScreencastRecorder.Tests
             Assert.Equal(new uint[] { 0, 1000, 2000 }, reader.KeyFrames.Select(k => k.pts));
             byte[] bytes = File.ReadAllBytes(flv);
             Assert.All(reader.KeyFrames, k => Assert.Equal(9, bytes[k.fileLoc - 1]));
+
+            // Inter frames marked disposable (frame type 3) are no key frames.
+            for (int p = 13; p < bytes.Length; p += 15 + ((bytes[p + 1] << 16) | (bytes[p + 2] << 8) | bytes[p + 3]))
+                if (bytes[p] == 9 && bytes[p + 11] == 0x23)
+                    bytes[p + 11] = 0x33;
+            File.WriteAllBytes(flv, bytes);
+            reader = new FlvFileReader(flv);
+            reader.ReadFlv(true);
+            reader.CloseFile();
+            Assert.Equal(new uint[] { 0, 1000, 2000 }, reader.KeyFrames.Select(k => k.pts));
         }
     }
 }
