@@ -132,7 +132,7 @@ namespace ScreencastRecorder
 			byte[] postHeaderBytes = Encoding.UTF8.GetBytes(postHeader);
 
 			// Build the trailing boundary string as a byte array
-			byte[] boundaryBytes = Encoding.ASCII.GetBytes("\r\n--" + boundary + "\r\n");
+			byte[] boundaryBytes = Encoding.ASCII.GetBytes("\r\n--" + boundary + "--\r\n");
 
 			// calculate content-length.
 			long contentLength = postHeaderBytes.Length + boundaryBytes.Length;
@@ -144,51 +144,55 @@ namespace ScreencastRecorder
 			webrequest.ContentLength = contentLength;
 
 			// get the http stream from our web request.
-			Stream reqStream = webrequest.GetRequestStream();
-			reqStream.Write(postHeaderBytes, 0, postHeaderBytes.Length);
-
-			// calculate total bytes to be sent so we can update 
-			// progress bar.
-			foreach(Stream s in streams)
+			using (Stream reqStream = webrequest.GetRequestStream())
 			{
-				// totalSize and currentSent are never reset, so they keep growing when one
-				// uploader is used more than once.
-				totalSize += s.Length;
-			}
+				reqStream.Write(postHeaderBytes, 0, postHeaderBytes.Length);
 
-			// send our data.
-			foreach(Stream inputStream in streams)
-			{
-				// The buffer holds at most 4096 bytes and is smaller for short streams; an empty
-				// stream gives a zero-length buffer, and Read then returns 0 at once.
-				byte[] buffer = new Byte[(int)Math.Min(ByteArraySize, (int)inputStream.Length)];
-				int bytesRead = 0;
-				int count = 0;
-
-				while( (bytesRead = inputStream.Read(buffer, 0, buffer.Length)) != 0)
+				// calculate total bytes to be sent so we can update 
+				// progress bar.
+				foreach(Stream s in streams)
 				{
-					reqStream.Write(buffer, 0, bytesRead);
-					currentSent += bytesRead;
-
-					// UploadTick is raised on the first chunk and then on every fifth chunk, with
-					// one last tick after all the data.
-					if (count % 5 == 0)
-					{
-						OnUploadTick();
-					}
-					count++;
+					// totalSize and currentSent are never reset, so they keep growing when one
+					// uploader is used more than once.
+					totalSize += s.Length;
 				}
-			}
-			OnUploadTick();
 
-			reqStream.Write(boundaryBytes, 0, boundaryBytes.Length);
+				// send our data.
+				foreach(Stream inputStream in streams)
+				{
+					// The buffer holds at most 4096 bytes and is smaller for short streams; an empty
+					// stream gives a zero-length buffer, and Read then returns 0 at once.
+					byte[] buffer = new Byte[(int)Math.Min(ByteArraySize, (int)inputStream.Length)];
+					int bytesRead = 0;
+					int count = 0;
+
+					while( (bytesRead = inputStream.Read(buffer, 0, buffer.Length)) != 0)
+					{
+						reqStream.Write(buffer, 0, bytesRead);
+						currentSent += bytesRead;
+
+						// UploadTick is raised on the first chunk and then on every fifth chunk, with
+						// one last tick after all the data.
+						if (count % 5 == 0)
+						{
+							OnUploadTick();
+						}
+						count++;
+					}
+				}
+				OnUploadTick();
+
+				reqStream.Write(boundaryBytes, 0, boundaryBytes.Length);
+			}
 
 			// Get the response.
-			WebResponse webresponse = webrequest.GetResponse();
-			Stream webstream = webresponse.GetResponseStream();
-			StreamReader responseReader = new StreamReader(webstream);
-			// Returns the server's reply text, which is XML.
-			return responseReader.ReadToEnd();
+			using (WebResponse webresponse = webrequest.GetResponse())
+			{
+				Stream webstream = webresponse.GetResponseStream();
+				StreamReader responseReader = new StreamReader(webstream);
+				// Returns the server's reply text, which is XML.
+				return responseReader.ReadToEnd();
+			}
 		}
 
 		/// <summary>
@@ -267,7 +271,7 @@ namespace ScreencastRecorder
 			byte[] postHeaderBytes = Encoding.UTF8.GetBytes(postHeader);
 
 			// Build the trailing boundary string as a byte array
-			byte[] boundaryBytes = Encoding.ASCII.GetBytes("\r\n--" + boundary + "\r\n");
+			byte[] boundaryBytes = Encoding.ASCII.GetBytes("\r\n--" + boundary + "--\r\n");
 
 			// calculate content-length.
 			long contentLength = postHeaderBytes.Length + boundaryBytes.Length;
@@ -279,44 +283,48 @@ namespace ScreencastRecorder
 			webrequest.ContentLength = contentLength;
 
 			// get the http stream from our web request.
-			Stream reqStream = webrequest.GetRequestStream();
-			reqStream.Write(postHeaderBytes, 0, postHeaderBytes.Length);
-
-			// calculate total bytes to be sent so we can update 
-			// progress bar.
-			foreach(Stream s in streams)
+			using (Stream reqStream = webrequest.GetRequestStream())
 			{
-				totalSize += s.Length;
-			}
+				reqStream.Write(postHeaderBytes, 0, postHeaderBytes.Length);
 
-			// send our data.
-			foreach(Stream inputStream in streams)
-			{
-				byte[] buffer = new Byte[(int)Math.Min(ByteArraySize, (int)inputStream.Length)];
-				int bytesRead = 0;
-				int count = 0;
-
-				while( (bytesRead = inputStream.Read(buffer, 0, buffer.Length)) != 0)
+				// calculate total bytes to be sent so we can update 
+				// progress bar.
+				foreach(Stream s in streams)
 				{
-					reqStream.Write(buffer, 0, bytesRead);
-					currentSent += bytesRead;
-
-					if (count % 5 == 0)
-					{
-						OnUploadTick();
-					}
-					count++;
+					totalSize += s.Length;
 				}
-			}
-			OnUploadTick();
 
-			reqStream.Write(boundaryBytes, 0, boundaryBytes.Length);
+				// send our data.
+				foreach(Stream inputStream in streams)
+				{
+					byte[] buffer = new Byte[(int)Math.Min(ByteArraySize, (int)inputStream.Length)];
+					int bytesRead = 0;
+					int count = 0;
+
+					while( (bytesRead = inputStream.Read(buffer, 0, buffer.Length)) != 0)
+					{
+						reqStream.Write(buffer, 0, bytesRead);
+						currentSent += bytesRead;
+
+						if (count % 5 == 0)
+						{
+							OnUploadTick();
+						}
+						count++;
+					}
+				}
+				OnUploadTick();
+
+				reqStream.Write(boundaryBytes, 0, boundaryBytes.Length);
+			}
 
 			// Get the response.
-			WebResponse webresponse = webrequest.GetResponse();
-			Stream webstream = webresponse.GetResponseStream();
-			StreamReader responseReader = new StreamReader(webstream);
-			return responseReader.ReadToEnd();
+			using (WebResponse webresponse = webrequest.GetResponse())
+			{
+				Stream webstream = webresponse.GetResponseStream();
+				StreamReader responseReader = new StreamReader(webstream);
+				return responseReader.ReadToEnd();
+			}
 		}
 
 		/// <summary>

@@ -286,7 +286,7 @@ namespace ScreencastRecorder
 
             byte[] nvsBytes = Encoding.UTF8.GetBytes(nvsData);
 
-            byte[] trailerBytes = Encoding.ASCII.GetBytes(Environment.NewLine + "--" + boundary + Environment.NewLine);
+            byte[] trailerBytes = Encoding.ASCII.GetBytes(Environment.NewLine + "--" + boundary + "--" + Environment.NewLine);
 
             // ContentLength has to be exact before the request stream opens; it covers the form
             // header, the payload and the closing boundary, so the loop below must write exactly
@@ -294,47 +294,50 @@ namespace ScreencastRecorder
             long contentLen = nvsBytes.Length + trailerBytes.Length + lenToUpload;
 
             hwRequest.ContentLength = contentLen;
-            Stream requestStream = hwRequest.GetRequestStream();
-
-            requestStream.Write(nvsBytes, 0, nvsBytes.Length);
-            // Splits the payload into 4096-byte pieces; 10000 bytes gives two full pieces and one
-            // piece of 1808.
-            int chunkCount = lenToUpload / ByteArraySize;
-            int lastChunkLen = lenToUpload % ByteArraySize;
-            if (lastChunkLen != 0) chunkCount++;
-            int uploadCountup = 0;
-            byte[] chunkBytes = new byte[ByteArraySize];
-            int thisChunk = 0;
-            for (int i = 0; i < chunkCount; i++)
+            using (Stream requestStream = hwRequest.GetRequestStream())
             {
-                if (i == chunkCount - 1 && lastChunkLen != 0)
+                requestStream.Write(nvsBytes, 0, nvsBytes.Length);
+                // Splits the payload into 4096-byte pieces; 10000 bytes gives two full pieces and one
+                // piece of 1808.
+                int chunkCount = lenToUpload / ByteArraySize;
+                int lastChunkLen = lenToUpload % ByteArraySize;
+                if (lastChunkLen != 0) chunkCount++;
+                int uploadCountup = 0;
+                byte[] chunkBytes = new byte[ByteArraySize];
+                int thisChunk = 0;
+                for (int i = 0; i < chunkCount; i++)
                 {
-                    thisChunk = lastChunkLen;
+                    if (i == chunkCount - 1 && lastChunkLen != 0)
+                    {
+                        thisChunk = lastChunkLen;
+                    }
+                    else
+                    {
+                        thisChunk = ByteArraySize;
+                    }
+                    int cid = 0;
+                    // j is reset on every iteration, so the tick fires for each piece.
+                    int j = 0;
+                    cid = rdr.ReadBytes(ref chunkBytes, thisChunk);
+                    requestStream.Write(chunkBytes, 0, cid);
+                    uploadCountup += cid;
+                    if (j % 10 == 0)
+                    {
+                        // Progress is reported as the bytes consumed from the reader across all
+                        // chunks, not just this request.
+                        OnUploadTick(rdr.Length - rdr.LengthRemaining);
+                    }
+                    j++;
                 }
-                else
-                {
-                    thisChunk = ByteArraySize;
-                }
-                int cid = 0;
-                // j is reset on every iteration, so the tick fires for each piece.
-                int j = 0;
-                cid = rdr.ReadBytes(ref chunkBytes, thisChunk);
-                requestStream.Write(chunkBytes, 0, cid);
-                uploadCountup += cid;
-                if (j % 10 == 0)
-                {
-                    // Progress is reported as the bytes consumed from the reader across all
-                    // chunks, not just this request.
-                    OnUploadTick(rdr.Length - rdr.LengthRemaining);
-                }
-                j++;
+                requestStream.Write(trailerBytes, 0, trailerBytes.Length);
             }
-            requestStream.Write(trailerBytes, 0, trailerBytes.Length);
 
-            WebResponse responce = hwRequest.GetResponse();
-            Stream responceStream = responce.GetResponseStream();
-            StreamReader answerReader = new StreamReader(responceStream);
-            return answerReader.ReadToEnd();
+            using (WebResponse responce = hwRequest.GetResponse())
+            {
+                Stream responceStream = responce.GetResponseStream();
+                StreamReader answerReader = new StreamReader(responceStream);
+                return answerReader.ReadToEnd();
+            }
         }
 
 
@@ -346,6 +349,8 @@ namespace ScreencastRecorder
         {
             StreamsToBytes bytes = new StreamsToBytes(streams);
             string uploadId = this.GetUploadId(username, id, token, bytes.Length);
+            // Without an id nothing is sent, and null is returned.
+            if (uploadId == null) return null;
             RateKeeper rateKeeper = new RateKeeper();
             int chunkSize = 100 * 1024;
 
@@ -353,7 +358,6 @@ namespace ScreencastRecorder
             qs["Username"] = username;
             qs["Id"] = id;
             qs["Token"] = token;
-            // Calling ToString on a null id throws here, before any chunk is sent.
             qs["UploadId"] = uploadId.ToString();
             int index = 0;
             string resultstring = null;
