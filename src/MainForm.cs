@@ -288,6 +288,7 @@ namespace ScreencastRecorder
         {
             FlvFileReader ff = new FlvFileReader("C:\\Users\\user1\\Desktop\\clips\\out.flv");
             ff.ReadFlv(true);
+            ff.CloseFile();
         }
 
         private void RemoveScreencast(ScreenCast sc)
@@ -451,6 +452,7 @@ namespace ScreencastRecorder
             // by one to make sure the keyframe is still first in the series
             ff.ReadVideoPacketAt(fileLoc);
             ff.ReadVideoPacketAt(435);
+            ff.CloseFile();
         }
 
         private bool HashUpkeep(Website ws)
