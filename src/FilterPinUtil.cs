@@ -73,6 +73,7 @@ namespace ScreencastRecorder
 
                 PinInfo pinInfo;
                 pin.QueryPinInfo(out pinInfo);
+                DsUtils.FreePinInfo(pinInfo);
                 // Throws if keyword is null.
                 if (pinInfo.name.ToLower().Contains(keyword.ToLower()))
                     return pin;
@@ -94,6 +95,8 @@ namespace ScreencastRecorder
 
                 PinInfo pinInfo;
                 pin.QueryPinInfo(out pinInfo);
+                DsUtils.FreePinInfo(pinInfo);
+                Marshal.ReleaseComObject(pin);
                 index++;
             }
         }
@@ -114,6 +117,7 @@ namespace ScreencastRecorder
             pin.QueryPinInfo(out pInfo);
             FilterInfo fInfo; // This struct contains a string name
             pInfo.filter.QueryFilterInfo(out fInfo);
+            DsUtils.FreePinInfo(pInfo);
 
             if (followPins)
             {
@@ -127,6 +131,7 @@ namespace ScreencastRecorder
 
                 // Passing false stops the recursion after one hop across the connection.
                 PrintPinInfo(next, false);
+                Marshal.ReleaseComObject(next);
                 return;
             }
         }
@@ -154,6 +159,8 @@ namespace ScreencastRecorder
                     return pin;
                 }
 
+                Marshal.ReleaseComObject(ppPin);
+                Marshal.ReleaseComObject(pin);
                 count++;
             }
         }
