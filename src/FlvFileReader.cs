@@ -23,9 +23,9 @@ namespace ScreencastRecorder
         /// separated segment of the key.
         /// </summary>
         LinkedList<string> objStack;
-        int height, width;
+        int width, height;
         /// <summary>
-        /// Never set true here, so every video tag overwrites height and width with that tag's
+        /// Never set true here, so every video tag overwrites width and height with that tag's
         /// values.
         /// </summary>
         bool readSize;
@@ -109,9 +109,7 @@ namespace ScreencastRecorder
 
         public Size VideoSize
         {
-            // Size takes width first, so the two fields are passed here in the opposite order to
-            // their names.
-            get { return new Size(height, width); }
+            get { return new Size(width, height); }
         }
 
         public NameValueCollection Values
@@ -234,12 +232,12 @@ namespace ScreencastRecorder
             {
                 // Reads two 16-bit words from the payload and keeps the low 12 bits of each. That
                 // is 4 bytes, which together with the info byte explains the size - 5 skip.
-                height = GetBE16();
-
-                height &= 0x0fff;
                 width = GetBE16();
 
                 width &= 0x0fff;
+                height = GetBE16();
+
+                height &= 0x0fff;
                 SkipVideoData(size - 5);
                 
             }
@@ -349,9 +347,7 @@ namespace ScreencastRecorder
                     break;
                 case FlvBlockTypes.ARRAY:
                     UInt32 length = GetBE32();
-                    // The widening to Int64 keeps the comparison correct for lengths above
-                    // int.MaxValue.
-                    for (int i = 0; i < (Int64)length; i++)
+                    for (int i = 0; i < length; i++)
                     {
                         ReadValue("[" + i + "]");
                     }
@@ -363,9 +359,7 @@ namespace ScreencastRecorder
 
         private bool ReadBool()
         {
-            byte v = GetByte();
-            bool ret = !(v == 0);
-            return ret;
+            return GetByte() != 0;
         }
 
         private IList<MixedArrayEntry> LoadMixedArray()
@@ -385,8 +379,7 @@ namespace ScreencastRecorder
 
         private double ReadDouble()
         {     
-            double v = DoubleConverter.av_int2dbl(GetBE64());
-            return v;
+            return DoubleConverter.av_int2dbl(GetBE64());
         }
 
         private string ReadString()
@@ -399,8 +392,7 @@ namespace ScreencastRecorder
             {
                 sb.Append((char)GetByte(), 1);
             }
-            string s = sb.ToString();
-            return s;
+            return sb.ToString();
         }
 
         private UInt64 GetBE64()
@@ -490,14 +482,13 @@ namespace ScreencastRecorder
             {
                 return Double.NaN;
             }
-            UInt64 temp64 = v & 0xFFFFFFFFFFFFF;
-            UInt64 temp642 = temp64 + 0x10000000000000;
-            Int64 v3 = ((Int64)v >> 63) | 1;
-            UInt64 v4 = ((v >> 52) & 0x7FF);
-            Int64 tempResult = ((Int64)v4 - 1075);
+            UInt64 mantissa = v & 0xFFFFFFFFFFFFF;
+            UInt64 significand = mantissa + 0x10000000000000;
+            Int64 sign = ((Int64)v >> 63) | 1;
+            UInt64 exponent = (v >> 52) & 0x7FF;
+            Int64 power = (Int64)exponent - 1075;
 
-            double returnVal = ((Int64)temp642 * (v3) * Math.Pow(2, tempResult));
-            return returnVal;
+            return (Int64)significand * sign * Math.Pow(2, power);
         }
 
         public static UInt64 av_dbl2int(double d)
@@ -511,19 +502,19 @@ namespace ScreencastRecorder
             frexp(d, out co, out e);
 
 
-            UInt64 v3;
-            if (d < 0) v3 = 1;
-            else v3 = 0;
-            v3 <<= 63;
+            UInt64 sign;
+            if (d < 0) sign = 1;
+            else sign = 0;
+            sign <<= 63;
 
             // frexp yields co in [0.5, 1), so the biased exponent is e + 1022. The 2^53 factor
             // turns co - 0.5 into the 52-bit mantissa.
-            UInt64 v4 = 1022 + (UInt64)e;
-            v4 <<= 52;
+            UInt64 exponent = 1022 + (UInt64)e;
+            exponent <<= 52;
 
-            UInt64 g = (UInt64)((Math.Abs(co) - 0.5) * 9007199254740992);
+            UInt64 mantissa = (UInt64)((Math.Abs(co) - 0.5) * 9007199254740992);
 
-            return v3 | v4 | g;
+            return sign | exponent | mantissa;
         }
 
         public static void frexp(double d, out double co, out int e)
