@@ -14,11 +14,6 @@ namespace ScreencastRecorder
     /// </summary>
     public partial class EncodeUpload : Form
     {
-        /// <summary>
-        /// The message FlvEncoder asks the graph to post for its events.
-        /// </summary>
-        private const int WM_GRAPHNOTIFY = 0x8000 + 1;
-
         private ScreenCast sc;
         private bool save;
         private String flvFile = Path.GetTempFileName();
@@ -50,7 +45,7 @@ namespace ScreencastRecorder
 
         protected override void WndProc(ref Message m)
         {
-            if (m.Msg == WM_GRAPHNOTIFY)
+            if (m.Msg == FlvEncoder.WM_GRAPHNOTIFY)
                 enc.ProcessGraphNotify();
 
             base.WndProc(ref m);

@@ -17,16 +17,16 @@ namespace ScreencastRecorder {
 		/// </summary>
 		public event FlvEncoderComplete Complete {
 			[ MethodImplAttribute( MethodImplOptions.Synchronized ) ]
-			add { k = ( FlvEncoderComplete )Delegate.Combine( k, value ); }
+			add { completeHandlers = ( FlvEncoderComplete )Delegate.Combine( completeHandlers, value ); }
 			[ MethodImplAttribute( MethodImplOptions.Synchronized ) ]
-			remove { k = ( FlvEncoderComplete )Delegate.Remove( k, value ); }
+			remove { completeHandlers = ( FlvEncoderComplete )Delegate.Remove( completeHandlers, value ); }
 		}
         /// <summary>
         /// Message id posted to winHandle for graph events; it is WM_APP + 1, so the window must
         /// route this exact value to ProcessGraphNotify.
         /// </summary>
-        private const int WM_GRAPHNOTIFY = 0x8000 + 1;
-		private FlvEncoderComplete k;
+        internal const int WM_GRAPHNOTIFY = 0x8000 + 1;
+		private FlvEncoderComplete completeHandlers;
         private string wmvFileName;
         private string flvFileName;
         private IntPtr winHandle;
@@ -89,14 +89,15 @@ namespace ScreencastRecorder {
         }
         /// <summary>
         /// The graph is released and finalizers are run before Complete is raised, so the output
-        /// file is closed when handlers run; at least one handler must be attached or k is null.
+        /// file is closed when handlers run; at least one handler must be attached, or
+        /// completeHandlers is null.
         /// </summary>
         private void EndEncoding() {
             Marshal.ReleaseComObject(this.con);
             con = null;
             GC.Collect();
             GC.WaitForPendingFinalizers();
-            k();
+            completeHandlers();
         }
         
         /// <summary>
@@ -108,10 +109,10 @@ namespace ScreencastRecorder {
             try {
                 switch (ftype) {
                     case FilterType.flv:
-                        retFilter = (IBaseFilter)GetFlvEncoder();
+                        retFilter = GetFlvEncoder();
                         break;
                     case FilterType.mp3:
-                        retFilter = (IBaseFilter)GetMp3Encoder();
+                        retFilter = GetMp3Encoder();
                         break;
                     case FilterType.dmp: retFilter = GetDump(); break;
 
@@ -144,7 +145,7 @@ namespace ScreencastRecorder {
 
             dmp = FilterFactory(FilterType.dmp);
             wmaAudioDec = GetWMAudioDec();
-            wmvVideoDec = GetWMADecoder();
+            wmvVideoDec = GetWMVideoDec();
 
 
             pGraph.AddFilter(flvEnc, "flv");
@@ -163,9 +164,9 @@ namespace ScreencastRecorder {
 
 
             //*****************
-            IPin wmvAudio220 = FilterPinUtil.GetPinByKeyword(wmvSource, "Audio");
+            IPin wmvAudioPin = FilterPinUtil.GetPinByKeyword(wmvSource, "Audio");
             IPin wmaAudioInPin = DsFindPin.ByName(wmaAudioDec, "in0");
-            pGraph.Connect(wmvAudio220, wmaAudioInPin);
+            pGraph.Connect(wmvAudioPin, wmaAudioInPin);
 
             //************  WMA audio
             IPin wmaOut = FilterPinUtil.GetPinByKeyword(wmaAudioDec, "out");
@@ -179,10 +180,10 @@ namespace ScreencastRecorder {
 
 
             IPin wmvVideoPin = FilterPinUtil.GetPinByKeyword(wmvSource, "Video");
-            IPin pWmaVideoInPin = FilterPinUtil.GetPinByKeyword(wmvVideoDec, "in");
+            IPin wmvVideoInPin = FilterPinUtil.GetPinByKeyword(wmvVideoDec, "in");
 
 
-            pGraph.Connect(wmvVideoPin, pWmaVideoInPin);
+            pGraph.Connect(wmvVideoPin, wmvVideoInPin);
             IPin flvInVideo = FilterPinUtil.GetPinByKeyword(flvEnc, "b24");
             IPin wmvVideoOut = FilterPinUtil.GetPinByKeyword(wmvVideoDec, "out");
 
@@ -196,9 +197,7 @@ namespace ScreencastRecorder {
             writer.SetFileName(this.flvFileName, null);
 
 
-            // This first cast is overwritten on the next line; events come from the graph itself.
-            IMediaEventEx evts = (IMediaEventEx)this.con;
-            evts = (IMediaEventEx)pGraph;
+            IMediaEventEx evts = (IMediaEventEx)pGraph;
 
             evts.SetNotifyWindow(winHandle, WM_GRAPHNOTIFY, IntPtr.Zero);
             ((IMediaFilter)pGraph).SetSyncSource(null);
@@ -212,19 +211,15 @@ namespace ScreencastRecorder {
             pGraph = null;
         }
 
-        private static IBaseFilter GetWMADecoder() {
+        private static IBaseFilter GetWMVideoDec() {
             IDMOWrapperFilter dmo = (IDMOWrapperFilter)(new DirectShowLib.DMOWrapperFilter());
             dmo.Init(new Guid("7BAFB3B1-D8F4-4279-9253-27DA423108DE"), DMOCategory.VideoDecoder);
 
             return (IBaseFilter)dmo;
         }
         private static IBaseFilter GetMp3Encoder() {
-            Type comType = null;
-            object comObj = null;
-
-            comType = Type.GetTypeFromCLSID(new Guid("{B8D27088-FF5F-4B7C-98DC-0E91A1696286}"));
-            comObj = Activator.CreateInstance(comType);
-            return (IBaseFilter)comObj;
+            Type comType = Type.GetTypeFromCLSID(new Guid("{B8D27088-FF5F-4B7C-98DC-0E91A1696286}"));
+            return (IBaseFilter)Activator.CreateInstance(comType);
         }
 
         private static IBaseFilter GetWMAudioDec() {
