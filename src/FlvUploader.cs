@@ -162,7 +162,7 @@ namespace ScreencastRecorder
 				{
 					// The buffer holds at most 4096 bytes and is smaller for short streams; an empty
 					// stream gives a zero-length buffer, and Read then returns 0 at once.
-					byte[] buffer = new Byte[(int)Math.Min(ByteArraySize, (int)inputStream.Length)];
+					byte[] buffer = new Byte[Math.Min(ByteArraySize, (int)inputStream.Length)];
 					int bytesRead = 0;
 					int count = 0;
 
@@ -297,7 +297,7 @@ namespace ScreencastRecorder
 				// send our data.
 				foreach(Stream inputStream in streams)
 				{
-					byte[] buffer = new Byte[(int)Math.Min(ByteArraySize, (int)inputStream.Length)];
+					byte[] buffer = new Byte[Math.Min(ByteArraySize, (int)inputStream.Length)];
 					int bytesRead = 0;
 					int count = 0;
 

@@ -144,7 +144,7 @@ namespace ScreencastRecorder
 
         public string Login(string username, string password, string clientId)
         {
-            NameValueCollection cookies = new NameValueCollection();
+            NameValueCollection values = new NameValueCollection();
 
             // Returns an empty string without contacting the server when no client hash is stored;
             // null means the server gave no token.
@@ -152,12 +152,12 @@ namespace ScreencastRecorder
             {
                 return "";
             }
-            cookies["Id"] = clientId;
-            cookies["Username"] = username;
-            cookies["Pd"] = password;
+            values["Id"] = clientId;
+            values["Username"] = username;
+            values["Pd"] = password;
 
             MiriniaLogin miriniaLogin = new MiriniaLogin();
-            DoSecureComs("clients/enter", miriniaLogin, cookies);
+            DoSecureComs("clients/enter", miriniaLogin, values);
 
             if (miriniaLogin.IsTokenSet)
             {
@@ -271,8 +271,8 @@ namespace ScreencastRecorder
             nvsBuilder.Append("\"; filename=\"");
             Random rand = new Random();
             // The file name number falls between 10000 and 89999.
-            string testfilestring = ((int)((rand.NextDouble() * 80000) + 10000)).ToString();
-            nvsBuilder.Append("file" + testfilestring + ".flv");
+            string salt = ((int)((rand.NextDouble() * 80000) + 10000)).ToString();
+            nvsBuilder.Append("file" + salt + ".flv");
 
 
             nvsBuilder.Append("\"");
@@ -315,12 +315,12 @@ namespace ScreencastRecorder
                     {
                         thisChunk = ByteArraySize;
                     }
-                    int cid = 0;
+                    int bytesRead = 0;
                     // j is reset on every iteration, so the tick fires for each piece.
                     int j = 0;
-                    cid = rdr.ReadBytes(ref chunkBytes, thisChunk);
-                    requestStream.Write(chunkBytes, 0, cid);
-                    uploadCountup += cid;
+                    bytesRead = rdr.ReadBytes(ref chunkBytes, thisChunk);
+                    requestStream.Write(chunkBytes, 0, bytesRead);
+                    uploadCountup += bytesRead;
                     if (j % 10 == 0)
                     {
                         // Progress is reported as the bytes consumed from the reader across all
@@ -332,10 +332,10 @@ namespace ScreencastRecorder
                 requestStream.Write(trailerBytes, 0, trailerBytes.Length);
             }
 
-            using (WebResponse responce = hwRequest.GetResponse())
+            using (WebResponse response = hwRequest.GetResponse())
             {
-                Stream responceStream = responce.GetResponseStream();
-                StreamReader answerReader = new StreamReader(responceStream);
+                Stream responseStream = response.GetResponseStream();
+                StreamReader answerReader = new StreamReader(responseStream);
                 return answerReader.ReadToEnd();
             }
         }
@@ -358,7 +358,7 @@ namespace ScreencastRecorder
             qs["Username"] = username;
             qs["Id"] = id;
             qs["Token"] = token;
-            qs["UploadId"] = uploadId.ToString();
+            qs["UploadId"] = uploadId;
             int index = 0;
             string resultstring = null;
 
