@@ -95,7 +95,7 @@ namespace ScreencastRecorder
 			long hdrLen = s.Position - posHdrLen - 10; // wrote 10 bytes at start of metadata block.
 
 			// The size after the tag adds the 11-byte tag header; a 300-byte body gives 311.
-			PutUI32((uint)hdrLen + 11); // SAME HERE
+			PutUI32((uint)hdrLen + 11);
 
 			s.Seek(posHdrLen, SeekOrigin.Begin);
 			PutUI24((uint)hdrLen);
@@ -125,7 +125,7 @@ namespace ScreencastRecorder
 				// Records where each keyframe offset number sits so it can be patched later.
 				fi.dataPosition = s.Position;
 				// write out....
-				PutDouble((double) fi.fileLoc);
+				PutDouble(fi.fileLoc);
 			}
 		}
 
@@ -137,7 +137,7 @@ namespace ScreencastRecorder
 
 			foreach(FrameInfo fi in md.keyframes)
 			{
-				PutDouble((double) fi.pts);
+				PutDouble(fi.pts);
 			}
 		}
 

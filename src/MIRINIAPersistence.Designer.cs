@@ -139,11 +139,9 @@ namespace ScreencastRecorder
 
         private static int StringToInt32(string value)
         {
-            int ans = 0;
             try
             {
-                ans = Int32.Parse(value);
-                return ans;
+                return Int32.Parse(value);
             }
             catch (Exception)
             {

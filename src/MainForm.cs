@@ -565,13 +565,12 @@ namespace ScreencastRecorder
 
         private void MainForm_FormClosing(object sender, FormClosingEventArgs e)
         {
-            // True if any listed cast is still unsaved.
-            bool huhHo = false;
+            bool anyUnsaved = false;
 
             foreach (ScreenCast sc in bs)
-                huhHo |= !sc.Saved;
+                anyUnsaved |= !sc.Saved;
            
-            if (huhHo)
+            if (anyUnsaved)
             {
                 DialogResult result = MessageBox.Show(
                     "You have screencasts that haven't been uploaded or saved.  " +

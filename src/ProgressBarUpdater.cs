@@ -30,7 +30,7 @@ namespace ScreencastRecorder {
                 this.est.Text = "";
                 return;
             }
-            double comp = (double)completed / (double)total;
+            double comp = (double)completed / total;
             // Rounded up, so any progress shows at least 1%; completed above total would exceed
             // Maximum.
             pb.Value = (int)Math.Ceiling(comp * 100);

@@ -52,7 +52,7 @@ namespace ScreencastRecorder
         {
             // The returned flag is not consulted; success is judged only by reading the window's
             // actual rectangle back.
-            Boolean moved = Win32.MoveWin(Handle, value.X, value.Y, value.Width, value.Height, true);
+            Win32.MoveWin(Handle, value.X, value.Y, value.Width, value.Height, true);
             for (int i = 0; i < 10; i++)
             {
                 Thread.Sleep(50);
