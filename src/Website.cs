@@ -315,10 +315,9 @@ namespace ScreencastRecorder
                     {
                         thisChunk = ByteArraySize;
                     }
-                    int bytesRead = 0;
                     // j is reset on every iteration, so the tick fires for each piece.
                     int j = 0;
-                    bytesRead = rdr.ReadBytes(ref chunkBytes, thisChunk);
+                    int bytesRead = rdr.ReadBytes(ref chunkBytes, thisChunk);
                     requestStream.Write(chunkBytes, 0, bytesRead);
                     uploadCountup += bytesRead;
                     if (j % 10 == 0)
